@@ -244,7 +244,7 @@ public static class AdUtils
     /// <returns></returns>
     public static string GetLanguage()
     {
-        return EnumTool.EnumtoString(LangUtil.GetLocalLang());
+        return EnumTool.EnumtoString(Homepage_UGUI.GetLocalLang());
     }
 
     public static string GetLanguage_ByLic(){

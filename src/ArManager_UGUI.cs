@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using System.Security;
 using System.Security.Cryptography;
 using DG.Tweening;
-using DG.Tweening.Core;
 
 [RequireComponent(typeof(Cache_Trackable_Obj))]
 [RequireComponent(typeof(TapGesture))]

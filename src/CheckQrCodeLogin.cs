@@ -413,17 +413,17 @@ public class CheckQrCodeLogin : MonoBehaviour
 		LitJson.JsonData ErrorCode = null;
 
 
-		if (jd.Contains ("AlreadyActive")) {
+		if (jd.ContainsKey ("AlreadyActive")) {
 			print ("00");
 			AlreadyActive = jd ["AlreadyActive"];
 		} 
 
-		if (jd.Contains ("TotalActive")) {
+		if (jd.ContainsKey ("TotalActive")) {
 			print ("01");
 			TotalActive = jd ["TotalActive"];
 		}
 
-		if (jd.Contains ("ErrorCode")) {
+		if (jd.ContainsKey ("ErrorCode")) {
 			print ("02");
 			ErrorCode = jd ["ErrorCode"];
 		}

@@ -3,8 +3,6 @@ using UnityEngine.UI;
 using System.Collections;
 using System;
 using System.Linq;
-using Qualcomm.Vuforia;
-using UnityEngine.SceneManagement;
 using LitJson;
 using System.IO;
 

@@ -25,7 +25,7 @@ public class VideoControll : MonoBehaviour
     public Button btn_cancel;
 
     public Sprite[] cdsprite;
-    public Image cdimage;
+    public UnityEngine.UI.Image cdimage;
     /// <summary>
     /// 视频控制按钮 
     /// </summary>
@@ -45,7 +45,7 @@ public class VideoControll : MonoBehaviour
 
     public CanvasGroup waterGroup;
     public  CanvasGroup ui;
-    public Image shortTip;
+    public UnityEngine.UI.Image shortTip;
 
      bool isSupport;
 
