@@ -110,6 +110,7 @@ public static class Scenes
     }
 
     static Sprite Sprite(string name) => new Sprite { name = name };
+    static Text LabelOf(Component button) => button.transform.Find("Text").GetComponent<Text>();
 
     static T Set<T>(T target, string field, object value)
     {
@@ -139,8 +140,8 @@ public static class Scenes
         d.txt_title = Label("txt_title", go.transform, 0, 80);
         d.btn_ok = Btn("btn_ok", go.transform, -120, -120);
         d.btn_cancel = Btn("btn_cancel", go.transform, 120, -120);
-        d.txt_ok = d.btn_ok.GetComponentInChildren<Text>();
-        d.txt_cancel = d.btn_cancel.GetComponentInChildren<Text>();
+        d.txt_ok = LabelOf(d.btn_ok);
+        d.txt_cancel = LabelOf(d.btn_cancel);
         d.btn_URL = Btn("btn_URL", go.transform, 0, 0);
         return go;
     });
@@ -290,8 +291,8 @@ public static class Scenes
         armgr.dialog_prefab = DialogPrefab();
         armgr.panel_collider = UI("panel_collider", root, 0, 0, 1024, 768, false);
         armgr.changelanguagebtn = Btn("btn_language", root, 400, -330, armgr, "ChangeLanguage");
-        armgr.changlanguagebtntext = armgr.changelanguagebtn.GetComponentInChildren<Text>();
-        var list = UI("LangList", root, 110, -390, 200, 300, false);
+        armgr.changlanguagebtntext = LabelOf(armgr.changelanguagebtn);
+        var list = UI("LangList", root, 110, -390, 200, 300);
         armgr.allcountrybtn = list;
         armgr.rectPanel = (RectTransform)list.transform;
         armgr.country = Enumerable.Range(0, 10).Select(i => Btn("Button" + i, list.transform, 0, 120 - 60 * (i % 5)).gameObject).ToArray();
@@ -333,8 +334,8 @@ public static class Scenes
         vc.btnControllObj = UI("btnControll", root, 0, -150, 400, 100, false);
         vc.btn_share = Btn("btn_share", vc.btnControllObj.transform, -100, 0);
         vc.btn_cancel = Btn("btn_cancel", vc.btnControllObj.transform, 100, 0);
-        vc.txtShare = vc.btn_share.GetComponentInChildren<Text>();
-        vc.txtCancel = vc.btn_cancel.GetComponentInChildren<Text>();
+        vc.txtShare = LabelOf(vc.btn_share);
+        vc.txtCancel = LabelOf(vc.btn_cancel);
         vc.wechatShareManager = Obj("WeChat").AddComponent<WeChatPluginScript>();
         vc.file = (TextAsset)Resources.Load("VideoTips");
 

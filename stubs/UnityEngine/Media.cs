@@ -1,7 +1,7 @@
 // Stand-in for Unity's assets and media (UnityEngine: WWW, AssetBundle, TextAsset, AudioClip,
 // AudioSource, Texture2D, Sprite, Animation, ParticleEmitter, Light, Renderer, GUI): no renderer and
 // no speaker, so what would be played is logged; WWW loads files, the APK's StreamingAssets and
-// http (through http_proxy) in the background; bundles are the placeholder XML format.
+// http (through http_proxy) in the background, each done by the end of the frame it began in; bundles are the placeholder XML format.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -90,11 +90,23 @@ namespace UnityEngine
         AssetBundle bundle;
         public readonly string url;
 
+        static readonly List<Task> loading = new List<Task>();
+
         public WWW(string url)
         {
             this.url = url;
             task = Task.Run(Load);
+            lock (loading) loading.Add(task);
         }
+
+        /// <summary>A load finishes within the frame it started in (game time runs faster than the network), so runs repeat.</summary>
+        [ModuleInitializer]
+        internal static void Hook() => Engine.Tick += () =>
+        {
+            Task[] all;
+            lock (loading) { all = loading.ToArray(); loading.Clear(); }
+            Task.WaitAll(all);
+        };
 
         public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url);
 

@@ -120,11 +120,19 @@ namespace UnityEngine
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+        static readonly HashSet<Type> adding = new HashSet<Type>();
+
+        /// <summary>Adds the components that [RequireComponent] names first; a type that requires back is not added twice.</summary>
         public Component AddComponent(Type type)
         {
-            foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                if (typeof(Component).IsAssignableFrom(req.m_Type0) && !req.m_Type0.IsAbstract && GetComponent(req.m_Type0) == null)
-                    AddComponent(req.m_Type0);
+            adding.Add(type);
+            try
+            {
+                foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+                    if (typeof(Component).IsAssignableFrom(req.m_Type0) && !req.m_Type0.IsAbstract && !adding.Contains(req.m_Type0) && GetComponent(req.m_Type0) == null)
+                        AddComponent(req.m_Type0);
+            }
+            finally { adding.Remove(type); }
             var c = AddComponentRaw(type);
             Engine.Added(c);
             return c;
@@ -235,6 +243,16 @@ namespace UnityEngine
             Engine.Later(time, () => { if (this) Messages.Call(this, methodName); });
 
         public static void print(object message) => Debug.Log(message);
+
+        /// <summary>A script's public fields of plain types, as the inspector shows them.</summary>
+        internal override string Describe()
+        {
+            if (GetType().Assembly == typeof(MonoBehaviour).Assembly) return null;
+            var fields = GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly)
+                .Where(f => f.FieldType.IsPrimitive || f.FieldType.IsEnum || f.FieldType == typeof(string))
+                .Select(f => f.Name + "=" + f.GetValue(this));
+            return GetType().Name + " " + string.Join(" ", fields);
+        }
     }
 
     public class Transform : Component, IEnumerable
@@ -324,7 +342,7 @@ namespace UnityEngine
         public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position, Vector3.up);
         public void LookAt(Transform target) => LookAt(target.position);
 
-        internal override string Describe() => "position " + position.ToString("F2") + " scale " + lscale.ToString("F3");
+        internal override string Describe() => "position " + position.ToString("F2") + " rotation " + eulerAngles.ToString("F1") + " scale " + lscale.ToString("F3");
         internal override void AfterClone(Component original)
         {
             var o = (Transform)original;
@@ -449,7 +467,7 @@ namespace UnityEngine
             for (Type t = src.GetType(); t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute))) continue;
                     bool serialized = engineType || f.IsPublic || f.IsDefined(typeof(SerializeField));
                     if (serialized && (engineType || Serializable(f.FieldType)))
                         f.SetValue(dst, CopyValue(f.GetValue(src), map));
