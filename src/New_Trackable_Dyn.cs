@@ -192,7 +192,7 @@ public class New_Trackable_Dyn : MonoBehaviour, ITrackableEventHandler
 		itemobj = Instantiate(obj) as GameObject;
 
 		print("CheckandHandleObj: "+itemobj.name+" "+itemobj);
-		ctobj.CheckandHandleObj(itemobj.name, itemobj);
+		ctobj.CheckandHandleObj(mTrackableBehaviour.TrackableName, itemobj);
 
 		// Unload(false) frees the bundle but keeps the instantiated object and its assets alive.
 		assetres.Unload(false);
