@@ -26,7 +26,6 @@ namespace Vuforia
         readonly List<ITrackableEventHandler> handlers = new List<ITrackableEventHandler>();
 
         public string TrackableName => mTrackableName;
-        public Status CurrentStatus => status;
 
         /// <summary>The handler hears the current status at once, as Vuforia does.</summary>
         public void RegisterTrackableEventHandler(ITrackableEventHandler handler)

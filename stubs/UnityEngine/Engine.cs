@@ -163,8 +163,6 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner) => coroutines.RemoveAll(r => r.owner == owner && (r.done = true));
-
         static void Step(Coroutine co)
         {
             while (true)

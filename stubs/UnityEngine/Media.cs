@@ -249,7 +249,7 @@ namespace UnityEngine
     }
 
     /// <summary>Plays clips over game time; events fire as play passes their time; queued clips follow.</summary>
-    public sealed class Animation : Behaviour, IEnumerable
+    public sealed class Animation : Behaviour
     {
         internal List<AnimationState> states = new List<AnimationState>();
         internal List<string> queue = new List<string>();
@@ -263,9 +263,7 @@ namespace UnityEngine
         public AnimationState this[string name] => states.FirstOrDefault(s => s.name == name);
         public AnimationClip GetClip(string name) => this[name]?.clip;
         public bool isPlaying => states.Any(s => s.playing);
-        public IEnumerator GetEnumerator() => states.GetEnumerator();
 
-        public bool Play() => clip != null && Play(clip.name);
         public bool Play(string name) => Start(name, 0);
         public void CrossFade(string name, float fadeLength = 0.3f) => Start(name, fadeLength);
         public AnimationState CrossFadeQueued(string name, float fadeLength = 0.3f, QueueMode queue = QueueMode.CompleteOthers)
@@ -354,7 +352,6 @@ namespace UnityEngine
         public static GUISkin skin;
         public static void DrawTexture(Rect position, Texture image) { }
         public static bool Button(Rect position, Texture image) => Released(position);
-        public static bool Button(Rect position, string text) => Released(position);
         static bool Released(Rect r) => Input.GetMouseButtonUp(0) && r.Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y));
     }
 }

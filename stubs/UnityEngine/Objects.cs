@@ -237,7 +237,6 @@ namespace UnityEngine
             }
             return Engine.StartCoroutine(this, routine);
         }
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
 
         public void Invoke(string methodName, float time) =>
             Engine.Later(time, () => { if (this) Messages.Call(this, methodName); });
@@ -251,11 +250,11 @@ namespace UnityEngine
             var fields = GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly)
                 .Where(f => f.FieldType.IsPrimitive || f.FieldType.IsEnum || f.FieldType == typeof(string))
                 .Select(f => f.Name + "=" + f.GetValue(this));
-            return GetType().Name + " " + string.Join(" ", fields);
+            return fields.Any() ? GetType().Name + " " + string.Join(" ", fields) : null;
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
@@ -302,7 +301,6 @@ namespace UnityEngine
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentTransform == null ? lscale : Vector3.Scale(parentTransform.lossyScale, lscale);
-        public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p)
@@ -324,7 +322,6 @@ namespace UnityEngine
             return t;
         }
         internal IEnumerable<Transform> Descendants() => children.SelectMany(c => new[] { c }.Concat(c.Descendants()));
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
         public void SetAsLastSibling()
         {
             if (parentTransform == null) return;
@@ -340,7 +337,6 @@ namespace UnityEngine
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
         public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position, Vector3.up);
-        public void LookAt(Transform target) => LookAt(target.position);
 
         internal override string Describe() => "position " + position.ToString("F2") + " rotation " + eulerAngles.ToString("F1") + " scale " + lscale.ToString("F3");
         internal override void AfterClone(Component original)
@@ -356,7 +352,6 @@ namespace UnityEngine
         /// <summary>Anchors sit at the parent's centre here, so the anchored position is the local one.</summary>
         public Vector2 anchoredPosition { get => lpos; set { lpos.x = value.x; lpos.y = value.y; } }
         public Vector3 anchoredPosition3D { get => lpos; set => lpos = value; }
-        public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
         /// <summary>The rect on screen, in pixels from the bottom left (the canvas root sits at the screen's centre).</summary>
         internal Rect ScreenRect()
         {

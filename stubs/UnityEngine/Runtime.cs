@@ -114,14 +114,12 @@ namespace UnityEngine
         internal static void EndFrame() => keys.Clear();
 
         public static Vector3 mousePosition => pointer;
-        public static bool GetMouseButton(int button) => button == 0 && pressed;
         public static bool GetMouseButtonDown(int button) => button == 0 && pressed && !wasPressed;
         public static bool GetMouseButtonUp(int button) => button == 0 && !pressed && wasPressed;
         public static bool GetKey(KeyCode key) => keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => keys.Contains(key);
         public static int touchCount => touchList.Length;
         public static Touch GetTouch(int index) => touchList[index];
-        public static Touch[] touches => touchList;
     }
 
     public static class Debug
