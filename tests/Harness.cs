@@ -15,6 +15,8 @@ public static class Harness
 {
     static StandInServer.StandInServer server;
 
+    static Harness() => UseNoServer();
+
     public static string Root
     {
         get
@@ -42,7 +44,6 @@ public static class Harness
     /// <summary>Starts the player with its options (a new process would start the scripts' statics afresh) and runs the commands.</summary>
     public static string Play(string options, params string[] commands)
     {
-        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("http_proxy"))) UseNoServer();
         GlobalVal.SetCurLang(string.Empty);
         GlobalVal.btry = true;
         GlobalVal.audiolang = Langue.none;
