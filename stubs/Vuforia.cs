@@ -82,6 +82,7 @@ namespace Vuforia
         public int BufferHeight => Height;
         public byte[] Pixels { get; internal set; } = new byte[0];
         public PIXEL_FORMAT PixelFormat { get; internal set; }
+        internal byte[] source;   // the frame the pixels were made from
     }
 
     public class CameraDevice
@@ -140,13 +141,15 @@ namespace Vuforia
         void Refresh()
         {
             if (!started) return;
-            if (FrameFile != null && File.Exists(FrameFile) && (FrameFile, File.GetLastWriteTimeUtc(FrameFile)) != loaded)
+            if (FrameFile != null && File.Exists(FrameFile) && (FrameFile, File.GetLastWriteTimeUtc(FrameFile)) is var stamp && stamp != loaded)
             {
-                loaded = (FrameFile, File.GetLastWriteTimeUtc(FrameFile));
+                loaded = stamp;
                 frame = ReadPgm(File.ReadAllBytes(FrameFile));
             }
-            foreach (var img in images.Values)
+            // An image is converted again only when the frame has changed since.
+            foreach (var img in images.Values.Where(i => i.source != frame.gray))
             {
+                img.source = frame.gray;
                 img.Width = frame.w; img.Height = frame.h;
                 img.Pixels = img.PixelFormat == Image.PIXEL_FORMAT.GRAYSCALE ? frame.gray
                     : frame.gray.SelectMany(g => Enumerable.Repeat(g, img.PixelFormat == Image.PIXEL_FORMAT.RGB888 ? 3 : 2)).ToArray();

@@ -20,7 +20,6 @@ namespace UnityEngine
         static readonly List<GameObject> pending = new List<GameObject>();
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         static readonly List<AsyncOperation> sceneOps = new List<AsyncOperation>();
-        static long counter;
         static int suspended;
         static string pendingScene;
 
@@ -55,14 +54,13 @@ namespace UnityEngine
             try { return build(); } finally { assetDepth--; }
         }
 
-        internal static long Register(GameObject go)
+        internal static void Register(GameObject go)
         {
             if (!go.isAsset) { objects.Add(go); if (suspended > 0) pending.Add(go); }
-            return counter++;
         }
 
-        internal static IEnumerable<GameObject> SceneObjects() => objects.Where(g => !g.destroyed).ToList();
-        public static IEnumerable<GameObject> AllObjects => SceneObjects();
+        /// <summary>The live objects of the scene and those kept across scenes (no assets).</summary>
+        public static IEnumerable<GameObject> AllObjects => objects.Where(g => !g.destroyed).ToList();
 
         internal static void Suspend() => suspended++;
         internal static void Resume()
@@ -97,7 +95,7 @@ namespace UnityEngine
         internal static void Activate(GameObject go)
         {
             if (go.isAsset || (suspended > 0 && pending.Contains(go))) return;
-            foreach (var t in new[] { go.transform }.Concat(go.transform.Descendants()).ToList())
+            foreach (var t in go.transform.Hierarchy().ToList())
             {
                 if (!t.gameObject.activeInHierarchy) continue;
                 foreach (var c in t.gameObject.components.OfType<Behaviour>().ToList())
@@ -111,7 +109,7 @@ namespace UnityEngine
         internal static void Deactivating(GameObject go)
         {
             if (go.isAsset) return;
-            foreach (var t in new[] { go.transform }.Concat(go.transform.Descendants()).ToList())
+            foreach (var t in go.transform.Hierarchy().ToList())
             {
                 if (!t.gameObject.activeInHierarchy) continue;
                 foreach (var c in t.gameObject.components.OfType<Behaviour>().Where(b => b.awoken && b.enabled).ToList())
@@ -129,7 +127,7 @@ namespace UnityEngine
             if (obj is GameObject go)
             {
                 if (go.activeInHierarchy) Deactivating(go);
-                foreach (var t in new[] { go.transform }.Concat(go.transform.Descendants()).ToList())
+                foreach (var t in go.transform.Hierarchy().ToList())
                 {
                     foreach (var b in t.gameObject.components.OfType<Behaviour>().Where(b => b.awoken).ToList())
                         Messages.Call(b, "OnDestroy");
@@ -215,12 +213,13 @@ namespace UnityEngine
 
         // ---- the frame ----
         static IEnumerable<MonoBehaviour> Behaviours() =>
-            SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
+            AllObjects.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
 
-        static void ForEach(string message, Func<MonoBehaviour, bool> filter)
+        /// <summary>Sends the message to every started, active and enabled behaviour.</summary>
+        static void ForEach(string message)
         {
             foreach (var b in Behaviours())
-                if (!b.destroyed && b.awoken && b.isActiveAndEnabled && filter(b)) Messages.Call(b, message);
+                if (!b.destroyed && b.started && b.isActiveAndEnabled) Messages.Call(b, message);
         }
 
         public static void Frame()
@@ -234,12 +233,12 @@ namespace UnityEngine
                 b.started = true;
                 if (Messages.Call(b, "Start") is IEnumerator routine) StartCoroutine(b, routine);
             }
-            ForEach("Update", b => b.started);
+            ForEach("Update");
             Tick?.Invoke();
             RunCoroutines(false);
             foreach (var t in timers.Where(t => t.at <= Time + 1e-4f).ToList()) { timers.Remove(t); t.act(); }
-            ForEach("LateUpdate", b => b.started);
-            ForEach("OnGUI", b => b.started);
+            ForEach("LateUpdate");
+            ForEach("OnGUI");
             EndOfFrame?.Invoke();
             RunCoroutines(true);
             while (destroyQueue.Count > 0)
@@ -264,13 +263,13 @@ namespace UnityEngine
         internal static AsyncOperation RequestScene(string name)
         {
             var op = new AsyncOperation();
-            name = SceneKey(name);
-            if (name == null)
+            string key = SceneKey(name);
+            if (key == null)
             {
                 Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings.");
                 return op;
             }
-            pendingScene = name;
+            pendingScene = key;
             sceneOps.Add(op);
             return op;
         }
@@ -284,7 +283,7 @@ namespace UnityEngine
         {
             name = SceneKey(name) ?? throw new ArgumentException("no scene " + name);
             var build = scenes[name];
-            foreach (var go in SceneObjects().Where(g => g.transform.parentTransform == null && !g.persistent).ToList()) DestroyNow(go);
+            foreach (var go in AllObjects.Where(g => g.transform.parentTransform == null && !g.persistent).ToList()) DestroyNow(go);
             SceneName = name;
             Console.WriteLine("[scene] " + SceneName);
             Suspend();

@@ -63,7 +63,7 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) =>
-            Engine.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components)
+            Engine.AllObjects.Where(g => g.activeInHierarchy).SelectMany(g => g.components)
                 .FirstOrDefault(c => type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled));
     }
 
@@ -73,7 +73,6 @@ namespace UnityEngine
         internal bool activeSelfFlag = true;
         internal bool isAsset;      // a prefab or bundle asset: never in a scene, never updated
         internal bool persistent;   // kept by DontDestroyOnLoad
-        internal readonly long order;
 
         public string tag = "Untagged";
         public int layer;
@@ -83,7 +82,7 @@ namespace UnityEngine
         {
             this.name = name;
             isAsset = Engine.BuildingAssets;
-            order = Engine.Register(this);
+            Engine.Register(this);
             components.Add(new Transform { go = this });
         }
 
@@ -113,8 +112,7 @@ namespace UnityEngine
         }
         static void Collect<T>(GameObject go, List<T> found, bool includeInactive)
         {
-            if (!includeInactive && !go.activeInHierarchy && !go.isAsset) return;
-            if (!includeInactive && go.isAsset && !go.activeSelf) return;
+            if (!includeInactive && !(go.isAsset ? go.activeSelf : go.activeInHierarchy)) return;
             found.AddRange(go.components.OfType<T>());
             foreach (var child in go.transform.children) Collect(child.gameObject, found, includeInactive);
         }
@@ -156,16 +154,16 @@ namespace UnityEngine
             if (name.Contains("/"))
             {
                 string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-                foreach (var root in Engine.SceneObjects().Where(g => g.transform.parentTransform == null && g.name == parts[0]))
+                foreach (var root in Engine.AllObjects.Where(g => g.transform.parentTransform == null && g.name == parts[0]))
                 {
                     var t = root.transform.Find(parts[1]);
                     if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
                 }
                 return null;
             }
-            return Engine.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+            return Engine.AllObjects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindGameObjectWithTag(string tag) => Engine.SceneObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
+        public static GameObject FindGameObjectWithTag(string tag) => Engine.AllObjects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
@@ -177,7 +175,7 @@ namespace UnityEngine
         public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             bool received = false;
-            foreach (var go in new[] { this }.Concat(transform.Descendants().Select(t => t.gameObject)).Where(g => g.activeInHierarchy).ToList())
+            foreach (var go in transform.Hierarchy().Select(t => t.gameObject).Where(g => g.activeInHierarchy).ToList())
                 received |= Messages.Send(go, methodName, value);
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
@@ -321,7 +319,8 @@ namespace UnityEngine
             }
             return t;
         }
-        internal IEnumerable<Transform> Descendants() => children.SelectMany(c => new[] { c }.Concat(c.Descendants()));
+        /// <summary>This transform and all below it, parents before children.</summary>
+        internal IEnumerable<Transform> Hierarchy() => new[] { this }.Concat(children.SelectMany(c => c.Hierarchy()));
         public void SetAsLastSibling()
         {
             if (parentTransform == null) return;

@@ -212,6 +212,6 @@ namespace UnityEngine.UI
     {
         /// <summary>The graphics under this canvas whose rect holds the point.</summary>
         public void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) =>
-            resultAppendList.AddRange(Graphic.Hits(new[] { gameObject }.Concat(transform.Descendants().Select(t => t.gameObject)), eventData.position));
+            resultAppendList.AddRange(Graphic.Hits(transform.Hierarchy().Select(t => t.gameObject), eventData.position));
     }
 }
