@@ -3,6 +3,7 @@
 // machine: the stand-in server on a free loopback port, or a closed port.
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -57,7 +58,11 @@ public static class Harness
         });
     }
 
-    /// <summary>More commands in the same run.</summary>
+    /// <summary>A run that goes from the homepage's Start AR into the Ar scene, before the Ar scene's first frame.</summary>
+    public static string ToAr(string lang, params string[] commands) =>
+        Play("--lang " + lang, new[] { "frames 2", "click btn_start", "frames 2" }.Concat(commands).ToArray());
+
+    /// <summary>More commands in the same run.
     public static string More(params string[] commands) => Capture(() => Execute(commands));
 
     static void Execute(string[] commands)

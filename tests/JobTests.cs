@@ -141,7 +141,7 @@ public class JobTests
     [Fact]
     public void ArPhotoAndVideoAreTakenSharedAndSaved()
     {
-        Play("--lang zh", "frames 2", "click btn_start", "frames 2", "wait 2", "track Tiger found", "wait 1", "click btn_zoomin");
+        ToAr("zh", "wait 2", "track Tiger found", "wait 1", "click btn_zoomin");
         Assert.Contains("scale (0.062, 0.062, 0.062)", Show("Cards/Tiger/Tiger"));
 
         More("click btn_photo");

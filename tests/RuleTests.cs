@@ -122,7 +122,7 @@ public class StateMachineRules
     [Fact]
     public void CardLostWhileLoadingIsLoadedButNotShown()
     {
-        Play("--lang en", "frames 2", "click btn_start", "frames 2", "wait 2", "track Bear found", "frames 1", "track Bear lost");
+        ToAr("en", "wait 2", "track Bear found", "frames 1", "track Bear lost");
         string run = More("frames 3");
         Assert.Contains("[ERROR] Del _cobj is null", run);
         Assert.DoesNotContain("[audio] play bear_en", run);
@@ -134,7 +134,7 @@ public class StateMachineRules
     [Fact]
     public void CardFoundAgainWhileShownIsNotShownTwice()
     {
-        string run = Play("--lang en", "frames 2", "click btn_start", "frames 2", "wait 2", "track Bear found", "frames 5", "track Bear found", "wait 1");
+        string run = ToAr("en", "wait 2", "track Bear found", "frames 5", "track Bear found", "wait 1");
         Assert.Single(System.Text.RegularExpressions.Regex.Matches(run, "play bear_en"));
     }
 
@@ -162,7 +162,7 @@ public class StateMachineRules
     [Fact]
     public void PreloadModeLoadsEveryCardFirstAndShowsTheTrialOnes()
     {
-        Play("--lang en", "frames 2", "click btn_start", "frames 2");
+        ToAr("en");
         Find<ArManager_UGUI>("ArManagerObj").bDynLoadMode = false;
         string load = More("wait 2");
         Assert.Contains("preload...", load);
@@ -181,7 +181,7 @@ public class StateMachineRules
     [Fact]
     public void NewTrackableDynLoadsOnFirstSightAndShowsTheCacheAfter()
     {
-        Play("--lang en", "frames 2", "click btn_start", "frames 2");
+        ToAr("en");
         Find<PreLoadAll>("ArManagerObj").animal_root = new GameObject[0];
         var tiger = GameObject.Find("Cards/Tiger").AddComponent<New_Trackable_Dyn>();
         tiger.btryversion = true;
