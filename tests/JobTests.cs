@@ -22,8 +22,9 @@ public class JobTests
         More("tap 900 50");
         Assert.Contains("active False", Show("panel_Lan"));
         Assert.Contains("[movie] play neobear.mp4", More("click btn_anim"));
-        Assert.Contains("ShareFile(com.unity3d.player.UnityPlayer.currentActivity, " + Application.persistentDataPath + "/popupzoo.pdf)", More("click btn_send", "frames 3"));
-        Assert.True(File.Exists(Application.persistentDataPath + "/popupzoo.pdf"));
+        var pdf = Path.Combine(Application.persistentDataPath, Path.GetFileName(Assert.Single(Directory.GetFiles(Application.streamingAssetsPath, "*.pdf"))));
+        Assert.Contains("ShareFile(com.unity3d.player.UnityPlayer.currentActivity, " + pdf + ")", More("click btn_send", "frames 3"));
+        Assert.True(File.Exists(pdf));
         More("click btn_start", "frames 3");
         Assert.Equal("Ar", Engine.SceneName);
         Assert.Contains("[app] quit", More("key Escape"));
