@@ -90,17 +90,17 @@ public class EffectController : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.Space))
             {
                 GetComponent<Animation>().CrossFade("Take 001");
-                GetComponent<Animation>().CrossFadeQueued("Take 000", 0.3f, QueueMode.PlayNow);
+                GetComponent<Animation>().CrossFadeQueued("Take 000", 0.3f, QueueMode.CompleteOthers);
 
             }
         // Reacts to the first touch anywhere on screen, and Space does the same. "Take 000"
-        // follows with a 0.3 second fade.
+        // follows once "Take 001" has played, with a 0.3 second fade.
         if (Input.touchCount > 0)
         {
             if (Input.GetTouch(0).phase == TouchPhase.Began)
             {
                 GetComponent<Animation>().CrossFade("Take 001");
-                GetComponent<Animation>().CrossFadeQueued("Take 000", 0.3f, QueueMode.PlayNow);
+                GetComponent<Animation>().CrossFadeQueued("Take 000", 0.3f, QueueMode.CompleteOthers);
                 
             }
         }

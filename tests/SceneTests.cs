@@ -67,7 +67,8 @@ public class SceneTests
         Assert.Contains("[audio] Wav1 plays card0_sound", motion);
         Assert.Contains("[audio] Wav1 plays card1_sound", motion);
         Assert.Contains("count 2", Show("Card0/Emit1"));
-        Assert.Contains("[anim] Take 001 on Card1", More("key Space"));
+        string space = More("key Space", "wait 1.2");
+        Assert.Matches(@"(?s)Take 001 on Card1.*Wav1 plays card1_sound.*Take 000 on Card1", space);
     }
 
     [Fact]
