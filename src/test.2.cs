@@ -21,7 +21,7 @@ public class test : MonoBehaviour {
         str = str.Substring(0, loc);
         print(str);
 
-        path = "file:///" + Application.streamingAssetsPath + "/" + "Lang" + "/" + "bear_en.mp3";
+        path = "file:///" + Application.streamingAssetsPath + "/" + "lang" + "/" + "bear_en.mp3";
         ausrc = gameObject.AddComponent<AudioSource>();
 
         WWW www = new WWW(path);
