@@ -290,10 +290,10 @@ public class VideoControll : MonoBehaviour
            
 
             // Capture buttons come back only while at least one target is tracked. Recording also
-            // requires support.
+            // requires support and a share setting other than "no".
             if (armgr.trackList.Count>0)
             {
-                if (isSupport)
+                if (isSupport&&shareSetting != "no")
                 {
                     btn_start.interactable = true;
                 }
@@ -342,7 +342,7 @@ public class VideoControll : MonoBehaviour
             if (armgr.trackList.Count > 0)
             {
                 btn_saveImag.interactable = true;
-                if (isSupport)
+                if (isSupport&&shareSetting != "no")
                 {
                     btn_start.interactable = true;
                 }
@@ -709,9 +709,16 @@ public class VideoControll : MonoBehaviour
         btn_start.onClick.RemoveAllListeners();
         btn_cancel.onClick.RemoveAllListeners();
         btn_share.onClick.RemoveAllListeners();
+        btn_saveImag.onClick.RemoveAllListeners();
+        btn_Reset.onClick.RemoveAllListeners();
+        btn_scalebig.onClick.RemoveAllListeners();
+        btn_scaleSmall.onClick.RemoveAllListeners();
+        btn_back.onClick.RemoveAllListeners();
         ScreenshotManager.OnScreenshotTaken -= ScreenshotTaken;
 
         ScreenshotManager.OnScreenshotSaved -= ScreenshotSaved;
+
+        Everyplay.ReadyForRecording -= ReadyForRecording;
     }
 
     void Update()
