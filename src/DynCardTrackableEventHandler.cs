@@ -144,9 +144,9 @@ ITrackableEventHandler
 			vcontroll.InitTrackFound() ;
 			vcontroll.txtshow.text += "found: " + gameObject.name;
 			armgr.lastcard = this ;
-			// Added on every found event, so a card reported found twice is listed twice while
-			// Remove on loss drops one entry.
-			armgr.trackList.Add(this);//加入tracklist
+			// Listed once however often the card is reported found, so Remove on loss drops it.
+			if(!armgr.trackList.Contains(this))
+				armgr.trackList.Add(this);//加入tracklist
 
 			print (gameObject.name);
 		}
@@ -251,6 +251,7 @@ ITrackableEventHandler
 			yield return 0;
 		}
 		AssetBundle assetres = www.assetBundle ;
+		if(assetres == null) yield break ;
 		UnityEngine.Object obj = assetres.mainAsset ;
 		GameObject itemobj = Instantiate(obj) as GameObject ;
 		itemobj.SetActive(false) ;
@@ -271,6 +272,7 @@ ITrackableEventHandler
 		ctobj.CheckandHandleObj(itemobj.name, itemobj) ;
 		// Unload(false) frees the bundle but keeps the instantiated object and its assets alive.
 		assetres.Unload(false) ;
+		www.Dispose() ;
 		Vector3 rootscale = transform.localScale ;
 		Vector3 temp = itemobj.transform.localScale ;
 		// Bakes the card's scale into the model, e.g. model scale 1 on a card scaled 0.5 gives
@@ -430,6 +432,7 @@ ITrackableEventHandler
 			Resources.UnloadUnusedAssets () ;
 			
 		}
+		www.Dispose() ;
 		
 	}
 	
@@ -470,6 +473,7 @@ ITrackableEventHandler
 		yield return new WaitForSeconds (audiolength);
 		Destroy (ac);
 		ac = null; 
+		www.Dispose() ;
 		Resources.UnloadUnusedAssets () ;
 	}
 
@@ -495,16 +499,16 @@ ITrackableEventHandler
 		}
 		
 		PlayRoar(_name) ;
-		b_in_anim2 = true ;
 		
-		// Returning here or at the missing-clip check leaves b_in_anim2 true, so later taps on
-		// this card are ignored.
+		// The flag is set only once GotoTake000 will clear it, so a model without the animation
+		// or its clip still takes later taps.
 		if(itemobj.GetComponent<Animation>() == null) return ;
 		itemobj.GetComponent<Animation>().Play("Take 001") ;
 		
 		AnimationClip ac = itemobj.GetComponent<Animation>().GetClip("Take 001");
 		if(ac == null) return ;
 		
+		b_in_anim2 = true ;
 		float dt = ac.length ;
 		StartCoroutine(GotoTake000(itemobj, dt)) ;
 	}

@@ -187,6 +187,12 @@ public class New_Trackable_Dyn : MonoBehaviour, ITrackableEventHandler
 			yield return 0;
 		}
 		AssetBundle assetres = www.assetBundle;
+		// A failed download clears the flag, so the card loads again when it is found again.
+		if(assetres==null)
+		{
+			loading=false;
+			yield break;
+		}
 		UnityEngine.Object obj = assetres.mainAsset;
 
 		itemobj = Instantiate(obj) as GameObject;
@@ -196,6 +202,7 @@ public class New_Trackable_Dyn : MonoBehaviour, ITrackableEventHandler
 
 		// Unload(false) frees the bundle but keeps the instantiated object and its assets alive.
 		assetres.Unload(false);
+		www.Dispose();
 
 		//缩放比例有些问题
 		if(gtext!=null)
@@ -341,6 +348,7 @@ public class New_Trackable_Dyn : MonoBehaviour, ITrackableEventHandler
 		else
 		{
 			PlayRoar(itemobj,0);
+			if(itemobj.GetComponent<Animation>()==null) return;
 			b_in_anim2=true;
 			itemobj.GetComponent<Animation>().Play("Take 001");	
 			AnimationClip _clip = itemobj.GetComponent<Animation>().GetClip("Take 001");

@@ -237,6 +237,7 @@ public class New_Trackable_Pre : MonoBehaviour, ITrackableEventHandler
 		// and queues another GotoTake000.
 		if(itemobj==null) return;
 		PlayRoar(itemobj,0);
+		if(itemobj.GetComponent<Animation>()==null) return;
 		itemobj.GetComponent<Animation>().Play("Take 001");	
 		
 		AnimationClip _clip = itemobj.GetComponent<Animation>().GetClip("Take 001");

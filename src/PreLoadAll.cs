@@ -107,6 +107,7 @@ public class PreLoadAll : MonoBehaviour
 			yield return 0;
 		}
 		AssetBundle assetres = www.assetBundle;
+		if(assetres==null) yield break;
 		UnityEngine.Object obj = assetres.mainAsset;
 
 		// 实例化item时，一定要加载在Vector3.zero，这样更改相对当前父级的位置才是可控的
@@ -114,6 +115,7 @@ public class PreLoadAll : MonoBehaviour
 
 		//取消加载资源包，以便下次资源加载
 		assetres.Unload(false);
+		www.Dispose();
 
 		System.GC.Collect();
 
