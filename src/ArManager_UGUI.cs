@@ -445,7 +445,7 @@ public class ArManager_UGUI : MonoBehaviour
                 Debug.Log("reset enviroment failed.................");
             }
             otracker.Stop();
-            yield return 0.1f;
+            yield return new WaitForSeconds(0.1f);
             camerastate = otracker.Start();
             Debug.Log("camera start error...................");
             yield return 0;
@@ -569,9 +569,9 @@ public class ArManager_UGUI : MonoBehaviour
 
     private IEnumerator StartResetFocusMode()
     {
-        if (CameraDevice.Instance == null && !QCARRuntimeUtilities.IsQCAREnabled())
+        if (CameraDevice.Instance != null && !QCARRuntimeUtilities.IsQCAREnabled())
         {
-            CameraDevice.Instance.Init(CameraDevice.CameraDirection.CAMERA_DEFAULT);
+            CameraDevice.Instance.Init(cd);
             CameraDevice.Instance.Start();
         }
         else
@@ -585,7 +585,7 @@ public class ArManager_UGUI : MonoBehaviour
             CameraDevice.Instance.Stop();
             CameraDevice.Instance.Deinit();
        
-            CameraDevice.Instance.Init(CameraDevice.CameraDirection.CAMERA_DEFAULT);
+            CameraDevice.Instance.Init(cd);
             CameraDevice.Instance.Start();
         }
 
@@ -597,6 +597,7 @@ public class ArManager_UGUI : MonoBehaviour
         Debug.Log("StartResetFocusMode......end2");
         yield return new WaitForSeconds(0.3f);
         CameraDevice.Instance.SetFrameFormat(Vuforia.Image.PIXEL_FORMAT.RGB888, true);
+        CameraDevice.Instance.SetFocusMode(CameraDevice.FocusMode.FOCUS_MODE_CONTINUOUSAUTO);
   
        
         Debug.Log("StartResetFocusMode......end");

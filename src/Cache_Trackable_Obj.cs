@@ -85,7 +85,7 @@ public class Cache_Trackable_Obj : MonoBehaviour
 		n_cobj.name = _name ;
 		n_cobj.obj = _go ;
 		//超過快取數量
-		if(listobjs.Count > maxcount)
+		if(listobjs.Count >= maxcount)
 		{
 			CacheObj frist_cobj = listobjs[0] ;
 			if(frist_cobj != null)
