@@ -145,7 +145,7 @@ public class Browse : MonoBehaviour
                 d -= minrot;
             }
             float f = _degreecam - (d + minrot);
-            RotCam(-f * rotspeed);
+            RotCam(f * rotspeed);
         }
       
     }

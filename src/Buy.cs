@@ -94,6 +94,13 @@ public class Buy : MonoBehaviour {
             });
         }
     }
+    void OnDisable()
+    {
+        foreach (var item in togList)
+        {
+            item.onValueChanged.RemoveAllListeners();
+        }
+    }
     void InitLan()
     {
         switch(CurrentLanSetting)
@@ -102,10 +109,10 @@ public class Buy : MonoBehaviour {
                    togList[1].isOn = true;
                 break;
             case Langue.ko:
-                    togList[2].isOn = true;
+                    togList[3].isOn = true;
                 break;
             case Langue.es:
-                    togList[3].isOn = true;
+                    togList[2].isOn = true;
                 break;
             default:
                     togList[0].isOn = true;

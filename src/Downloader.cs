@@ -117,9 +117,8 @@ public class Downloader : MonoBehaviour
                 PlayerPrefs.Save();
                 Debug.Log(string.Format("Downloaded completed. version = {0} @ path = {1}", version, ad_path));
                 text.text += string.Format(" Downloaded completed, version = {0}, path = {1}", version, ad_path);
+                bundle2.Unload(false);
             }
-
-            www.assetBundle.Unload(false);
         }
         
     }

@@ -81,6 +81,9 @@ public class Homepage_UGUI : MonoBehaviour
 		AndroidJavaClass jo = new AndroidJavaClass("com.kk.shareprint.MainActivity");
 		Debug.Log("jo:"+jo.ToString());
 		jo.CallStatic("ShareFile",activity,_filename);
+		jc.Dispose();
+		activity.Dispose();
+		jo.Dispose();
 	}
 
 	void OnEnable()
