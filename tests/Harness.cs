@@ -72,7 +72,7 @@ public static class Harness
 
     public static string Show(string name) => Player.Show(name);
 
-    static string Capture(Action act)
+    public static string Capture(Action act)
     {
         var old = Console.Out;
         var sw = new StringWriter();

@@ -49,6 +49,10 @@ public class JobTests
         More("click btn_start", "wait 3", "track Bear found", "wait 1");
         Assert.Contains("interactable True", Show("btn_photo"));
         Assert.Contains("interactable False", Show("btn_record"));
+        More("click btn_photo", "frames 12", "click btn_cancel", "frames 1");
+        Assert.Contains("interactable False", Show("btn_record"));
+        More("click btn_photo", "frames 12", "click btn_share", "frames 12");
+        Assert.Contains("interactable False", Show("btn_record"));
     }
 
     [Fact]
@@ -132,7 +136,7 @@ public class JobTests
         Assert.Contains("sprite flag_es", Show("btn_language"));
 
         Assert.Contains("[camera] focus FOCUS_MODE_CONTINUOUSAUTO", More("click btn_focus", "wait 1.1"));
-        Assert.Contains("[camera] init CAMERA_DEFAULT", More("pause", "frames 20"));
+        Assert.Contains("[camera] init CAMERA_BACK", More("pause", "frames 20"));
         More("track Lion found", "frames 2");
         Assert.Contains("active True", Show("Dialog(Clone)"));
         More("click btn_back", "frames 1");
@@ -144,6 +148,11 @@ public class JobTests
     {
         ToAr("zh", "wait 2", "track Tiger found", "wait 1", "click btn_zoomin");
         Assert.Contains("scale (0.062, 0.062, 0.062)", Show("Cards/Tiger/Tiger"));
+        var vc = Find<VideoControll>("VideoControll");
+        vc.enabled = false;
+        vc.enabled = true;
+        More("click btn_zoomin");
+        Assert.Contains("scale (0.075, 0.075, 0.075)", Show("Cards/Tiger/Tiger"));
 
         More("click btn_photo");
         Assert.Contains("alpha 0", Show("ui"));

@@ -136,6 +136,8 @@ public class StateMachineRules
     {
         string run = ToAr("en", "wait 2", "track Bear found", "frames 5", "track Bear found", "wait 1");
         Assert.Single(System.Text.RegularExpressions.Regex.Matches(run, "play bear_en"));
+        More("track Bear lost", "frames 2");
+        Assert.Contains("interactable False", Show("btn_photo"));
     }
 
     [Fact]
@@ -143,7 +145,7 @@ public class StateMachineRules
     {
         Play("--scene Ar", "frames 1");
         var cache = Find<Cache_Trackable_Obj>("ArManagerObj");
-        cache.MaxCount = 1;
+        cache.MaxCount = 2;
         GameObject Model(string name) { var root = new GameObject(name + "root"); var m = new GameObject(name); m.transform.parent = root.transform; return m; }
         GameObject a = Model("A"), b = Model("B"), c = Model("C");
         cache.CheckandHandleObj("A", a);
@@ -171,6 +173,9 @@ public class StateMachineRules
         string found = More("track Bear found", "frames 2");
         Assert.Contains("[audio] Bear plays bear_greeting", found);
         Assert.Contains("active True", Show("Cards/Bear/Bear(Clone)"));
+        Object.Destroy(GameObject.Find("Cards/Bear/Bear(Clone)").GetComponent<Animation>());
+        More("frames 1");
+        Assert.Contains("[audio] Bear plays bear_roar", Capture(Find<New_Trackable_Pre>("Cards/Bear").OnTap));
         More("wait 0.6");
         Assert.Contains("emit False", Show("Effect0(Clone)"));
         Assert.Contains("emit True", Show("Effect1(Clone)"));
@@ -187,6 +192,9 @@ public class StateMachineRules
         tiger.btryversion = true;
         tiger.Init();
         More("wait 2");
+        Configs.dicitempath["Tiger"]["android_path"] = "missing.unity3d";
+        More("track Tiger found", "frames 3", "track Tiger lost", "frames 1");
+        Configs.dicitempath["Tiger"]["android_path"] = "tiger.unity3d";
         string first = More("track Tiger found", "frames 3");
         Assert.Contains("CheckandHandleObj: Tiger(Clone)", first);
         Assert.Contains("[audio] Tiger plays tiger_greeting", first);
