@@ -251,7 +251,11 @@ ITrackableEventHandler
 			yield return 0;
 		}
 		AssetBundle assetres = www.assetBundle ;
-		if(assetres == null) yield break ;
+		if(assetres == null)
+		{
+			www.Dispose() ;
+			yield break ;
+		}
 		UnityEngine.Object obj = assetres.mainAsset ;
 		GameObject itemobj = Instantiate(obj) as GameObject ;
 		itemobj.SetActive(false) ;

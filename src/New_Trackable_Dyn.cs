@@ -191,6 +191,7 @@ public class New_Trackable_Dyn : MonoBehaviour, ITrackableEventHandler
 		if(assetres==null)
 		{
 			loading=false;
+			www.Dispose();
 			yield break;
 		}
 		UnityEngine.Object obj = assetres.mainAsset;

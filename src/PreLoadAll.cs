@@ -107,7 +107,11 @@ public class PreLoadAll : MonoBehaviour
 			yield return 0;
 		}
 		AssetBundle assetres = www.assetBundle;
-		if(assetres==null) yield break;
+		if(assetres==null)
+		{
+			www.Dispose();
+			yield break;
+		}
 		UnityEngine.Object obj = assetres.mainAsset;
 
 		// 实例化item时，一定要加载在Vector3.zero，这样更改相对当前父级的位置才是可控的
