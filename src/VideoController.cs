@@ -310,8 +310,12 @@ public class VideoControll : MonoBehaviour
      if (isRecording)
      {
          isRecording = false;
+#if UNITY_IOS
+         SaveRecordVideo(GetRecordPath());
+#else
          // Time.time becomes the file name, e.g. 12.34 gives Popupzoo-12.34.mp4.
          StartCoroutine(SaveVideo(Time.time.ToString()));
+#endif
      }
      else
      {
