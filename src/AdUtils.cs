@@ -56,7 +56,7 @@ public static class AdUtils
     /// 搜索最大的广告数
     /// 2147483647
     /// </summary>
-    public const int max_latest     = 2147483647;
+    public const int max_latest     = int.MaxValue;
 
     /// <summary>
     /// 默认初始版本是0

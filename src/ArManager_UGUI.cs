@@ -113,7 +113,7 @@ public class ArManager_UGUI : MonoBehaviour
 
         int audiolan = (int)GlobalVal.audiolang;
         //如果当前音频语言未定义 可能是触发加载游戏命令，而发来  -> 空选择 ， 读取一下音频语言 变成第一个语言选项  （加载这里判断）
-        if (audiolan == -1)
+        if (audiolan == (int)Langue.none)
         {
             for (int i = 0; i < GlobalVal.newlangueSelected.Length; i++)
             {
@@ -491,10 +491,10 @@ public class ArManager_UGUI : MonoBehaviour
     /// 开启默认语音
     /// </summary>
     private void InitLan(){
-        country [8].SetActive(true);
-        country [5].SetActive(true);
-        country [9].SetActive(true);
-        country [2].SetActive(true);
+        country [(int)Langue.en].SetActive(true);
+        country [(int)Langue.es].SetActive(true);
+        country [(int)Langue.zh].SetActive(true);
+        country [(int)Langue.ko].SetActive(true);
     }
     /// <summary>
     /// 国家列表初始化语言
@@ -510,32 +510,32 @@ public class ArManager_UGUI : MonoBehaviour
                 //中国
             case Langue.zh:
                 changlanguagebtntext.text = "中  文";
-                country[2].GetComponentInChildren<Text>().text = "韩  文";
-                country[5].GetComponentInChildren<Text>().text = "西班牙文";
-                country[8].GetComponentInChildren<Text>().text = "英  文";
-                country[9].GetComponentInChildren<Text>().text = "中  文";
+                country[(int)Langue.ko].GetComponentInChildren<Text>().text = "韩  文";
+                country[(int)Langue.es].GetComponentInChildren<Text>().text = "西班牙文";
+                country[(int)Langue.en].GetComponentInChildren<Text>().text = "英  文";
+                country[(int)Langue.zh].GetComponentInChildren<Text>().text = "中  文";
                 break;
                 //英国
             case Langue.en:
                 changlanguagebtntext.text = "English";
-                country[2].GetComponentInChildren<Text>().text = "Korean";
-                country[5].GetComponentInChildren<Text>().text = "Spanish";
-                country[8].GetComponentInChildren<Text>().text = "English";
-                country[9].GetComponentInChildren<Text>().text = "Chinese";
+                country[(int)Langue.ko].GetComponentInChildren<Text>().text = "Korean";
+                country[(int)Langue.es].GetComponentInChildren<Text>().text = "Spanish";
+                country[(int)Langue.en].GetComponentInChildren<Text>().text = "English";
+                country[(int)Langue.zh].GetComponentInChildren<Text>().text = "Chinese";
                 break;
             //西班牙
             case Langue.es:
                 changlanguagebtntext.text = "Español";
-                country[2].GetComponentInChildren<Text>().text = "Coreano";
-                country[5].GetComponentInChildren<Text>().text = "Español";
-                country[8].GetComponentInChildren<Text>().text = "Inglés";
-                country[9].GetComponentInChildren<Text>().text = "El Chino";
+                country[(int)Langue.ko].GetComponentInChildren<Text>().text = "Coreano";
+                country[(int)Langue.es].GetComponentInChildren<Text>().text = "Español";
+                country[(int)Langue.en].GetComponentInChildren<Text>().text = "Inglés";
+                country[(int)Langue.zh].GetComponentInChildren<Text>().text = "El Chino";
                 break;
             case Langue.ko:
-                    country[2].GetComponentInChildren<Text>().text = "한국어";
-                country[5].GetComponentInChildren<Text>().text = "스페인어";
-                country[8].GetComponentInChildren<Text>().text = "영어";
-                country[9].GetComponentInChildren<Text>().text = "중국어";
+                    country[(int)Langue.ko].GetComponentInChildren<Text>().text = "한국어";
+                country[(int)Langue.es].GetComponentInChildren<Text>().text = "스페인어";
+                country[(int)Langue.en].GetComponentInChildren<Text>().text = "영어";
+                country[(int)Langue.zh].GetComponentInChildren<Text>().text = "중국어";
                 break;
         }
 

@@ -136,12 +136,12 @@ public class Homepage_UGUI : MonoBehaviour
 		Langue lang = Buy.CurrentLanSetting;
 		string strcurlang = Enum.GetName(typeof(Langue),lang);
 		print(strcurlang);
-		tstart.text = GlobalVal.dicuitext[0.ToString()][strcurlang];
-		tanim.text = GlobalVal.dicuitext[1.ToString()][strcurlang];
-		tinfo.text = GlobalVal.dicuitext[2.ToString()][strcurlang];
-		tbrowse.text = GlobalVal.dicuitext[3.ToString()][strcurlang];
-		tselelang.text = GlobalVal.dicuitext[11.ToString()][strcurlang];
-		txtprint.text = GlobalVal.dicuitext[2.ToString()][strcurlang];
+		tstart.text = GlobalVal.dicuitext["0"][strcurlang];
+		tanim.text = GlobalVal.dicuitext["1"][strcurlang];
+		tinfo.text = GlobalVal.dicuitext["2"][strcurlang];
+		tbrowse.text = GlobalVal.dicuitext["3"][strcurlang];
+		tselelang.text = GlobalVal.dicuitext["11"][strcurlang];
+		txtprint.text = GlobalVal.dicuitext["2"][strcurlang];
 	}
 
 	public void StartAr()
