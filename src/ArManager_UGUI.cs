@@ -250,7 +250,6 @@ public class ArManager_UGUI : MonoBehaviour
         Langue audiolang = GlobalVal.audiolang;
         string str = System.Enum.GetName(typeof(Langue), audiolang);
         print(str);
-        int val = (int)audiolang;
         if(str.Equals("ja")){
             str = "jp";
         }

@@ -94,7 +94,6 @@ public class Browse : MonoBehaviour
 	public void Zoom(float _dis)
     {
         float lx = camobj.transform.eulerAngles.x*Mathf.Deg2Rad;
-        float oldz = curz;
         curz -= _dis * zoomspeed;
         if (curz < minz)
         {

@@ -208,7 +208,6 @@ public class Buy : MonoBehaviour {
     {         
         SetLangUI(); 
        
-        int answerindex = -1;
         SetLocalLan();
         lan = Homepage_UGUI.GetLocalLang();
         // Toggles are set before their listeners are added, so SaveSetting does not write back the

@@ -80,8 +80,7 @@ public class Configs : MonoBehaviour {
 
         //编码处理，防止乱码
         byte[] text = Encoding.UTF8.GetBytes(filedyn);
-        string str = Encoding.UTF8.GetString(text, 0, text.Length);
-        filedyn = str;
+        filedyn = Encoding.UTF8.GetString(text, 0, text.Length);
 
         Debug.Log(filedyn);
 

@@ -407,9 +407,8 @@ ITrackableEventHandler
 	private void PlayRoar(string _animalname)
 	{
 		print (_animalname);
-		string aname=_animalname;
-		print(aname + "..................................");
-		StartCoroutine( AsynPlayRoar(aname) );
+		print(_animalname + "..................................");
+		StartCoroutine( AsynPlayRoar(_animalname) );
 	}
 	
 	private IEnumerator AsynPlayRoar(string _animalname)
@@ -456,8 +455,7 @@ ITrackableEventHandler
 			return ;
 		}
 		
-		string aname=_animalname;
-		StartCoroutine( AsynPlaySound(aname, _langname) );
+		StartCoroutine( AsynPlaySound(_animalname, _langname) );
 	}
 	
 	private IEnumerator AsynPlaySound(string _animalname, string _langname)

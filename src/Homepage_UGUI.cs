@@ -235,7 +235,6 @@ public class Homepage_UGUI : MonoBehaviour
 		}else{
 			Langue cur = GlobalVal.GetCurLang();
 			System.Collections.Generic.List<string> namelist = new System.Collections.Generic.List<string>();
-			int index = (int)cur;
 			namelist.Add(EnumTool.EnumtoString(cur));
 			string[] newnamelist = new string[namelist.Count];
 			namelist.CopyTo(newnamelist);
@@ -381,10 +380,7 @@ public class Homepage_UGUI : MonoBehaviour
 		if(blinklight == null){
 			return;
 		}
-		float i = blinklight.intensity;
-		i = Mathf.Sin(_t * blinkspeed) * waveintense + baseintense;
-
-		blinklight.intensity = i;
+		blinklight.intensity = Mathf.Sin(_t * blinkspeed) * waveintense + baseintense;
 	}
 
 	void ShowAnimal(GameObject _obj)
@@ -421,10 +417,9 @@ public class Homepage_UGUI : MonoBehaviour
 		desFS.Flush ();
 		desFS.Close();
 		desFS.Dispose();
-		string msg =desfile;
-		Debug.Log(msg);
+		Debug.Log(desfile);
 		
-		ShareFile(msg);
+		ShareFile(desfile);
 		
 	}
 	
