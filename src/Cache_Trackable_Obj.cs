@@ -27,11 +27,11 @@ public class Cache_Trackable_Obj : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Cuts _apix.Length characters from the end of _name; throws if _name is shorter.
+	/// Cuts _suffix.Length characters from the end of _name; throws if _name is shorter.
 	/// </summary>
-	private string Ripoff(string _name, string _apix)
+	private string Ripoff(string _name, string _suffix)
 	{
-		int len = _apix.Length ;
+		int len = _suffix.Length ;
 		int len2 = _name.Length ;
 		string name = _name.Substring(0, len2 - len) ;
 		return name ;
@@ -87,17 +87,17 @@ public class Cache_Trackable_Obj : MonoBehaviour
 		//超過快取數量
 		if(listobjs.Count >= maxcount)
 		{
-			CacheObj frist_cobj = listobjs[0] ;
-			if(frist_cobj != null)
+			CacheObj first_cobj = listobjs[0] ;
+			if(first_cobj != null)
 			{
 				print ("cobj1 == null") ;
-				listobjs.Remove(frist_cobj) ;
+				listobjs.Remove(first_cobj) ;
 				// Assumes the cached object still has a parent, the dummy root made in Load.
-				GameObject parent_go = frist_cobj.obj.transform.parent.gameObject ;//砍整個父組件
-				GameObject.Destroy(frist_cobj.obj) ;
+				GameObject parent_go = first_cobj.obj.transform.parent.gameObject ;//砍整個父組件
+				GameObject.Destroy(first_cobj.obj) ;
 				GameObject.Destroy(parent_go) ;
-				frist_cobj.obj = null ;
-				frist_cobj = null ;
+				first_cobj.obj = null ;
+				first_cobj = null ;
 
 				Resources.UnloadUnusedAssets () ;
 			}
@@ -110,15 +110,15 @@ public class Cache_Trackable_Obj : MonoBehaviour
 	{
 		for(int i=0; i<listobjs.Count; ++i)
 		{
-			CacheObj frist_cobj = listobjs[i] ;
-			if(frist_cobj != null)
+			CacheObj cobj = listobjs[i] ;
+			if(cobj != null)
 			{
 				print ("cobj1 == null") ;
-				GameObject parent_go = frist_cobj.obj.transform.parent.gameObject ;
-				GameObject.Destroy(frist_cobj.obj) ;
+				GameObject parent_go = cobj.obj.transform.parent.gameObject ;
+				GameObject.Destroy(cobj.obj) ;
 				GameObject.Destroy(parent_go) ;
-				frist_cobj.obj = null ;
-				frist_cobj = null ;
+				cobj.obj = null ;
+				cobj = null ;
 			}
 
 		}

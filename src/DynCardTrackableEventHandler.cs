@@ -321,11 +321,11 @@ ITrackableEventHandler
 			armgr.EffectsControlNum = 0 ;
 		}
 
-		int RanVal = armgr.EffectsControlNum;
+		int colorIndex = armgr.EffectsControlNum;
 		
-		Color CVal = armgr.ChoosePSColor[RanVal];
+		Color color = armgr.ChoosePSColor[colorIndex];
 
-		CVal.a = 0.6f ;
+		color.a = 0.6f ;
 		if(effectobj0 == null)
 		{
 			print ("Change color");
@@ -334,11 +334,11 @@ ITrackableEventHandler
 			ParticleAnimator particleAnimator0 = armgr.effectobj0.GetComponent<ParticleAnimator>();
 			Color[] modifiedColors0 = particleAnimator0.colorAnimation ;
 
-			modifiedColors0[0] = CVal;
-			modifiedColors0[1] = CVal;
-			modifiedColors0[2] = CVal;
-			modifiedColors0[3] = CVal;
-			modifiedColors0[4] = CVal;
+			modifiedColors0[0] = color;
+			modifiedColors0[1] = color;
+			modifiedColors0[2] = color;
+			modifiedColors0[3] = color;
+			modifiedColors0[4] = color;
 
 			particleAnimator0.colorAnimation = modifiedColors0;
 			effectobj0 =  Instantiate(armgr.effectobj0, transform.position, Quaternion.identity) as GameObject ;
@@ -351,11 +351,11 @@ ITrackableEventHandler
 		{
 			ParticleAnimator particleAnimator1 = armgr.effectobj1.GetComponent<ParticleAnimator>();
 			Color[] modifiedColors1 = particleAnimator1.colorAnimation ;
-			modifiedColors1[0] = CVal;
-			modifiedColors1[1] = CVal;
-			modifiedColors1[2] = CVal;
-			modifiedColors1[3] = CVal;
-			modifiedColors1[4] = CVal;
+			modifiedColors1[0] = color;
+			modifiedColors1[1] = color;
+			modifiedColors1[2] = color;
+			modifiedColors1[3] = color;
+			modifiedColors1[4] = color;
 			particleAnimator1.colorAnimation = modifiedColors1;
 			effectobj1 =  Instantiate(armgr.effectobj1, transform.position, Quaternion.identity) as GameObject ;
 			EffectFollow ef=effectobj1.AddComponent<EffectFollow>();

@@ -138,15 +138,15 @@ public class Panel_Help : MonoBehaviour
 
     private float beginPos;
     private float endPos;
-    private void MoveIcon(Vector3 tragetPos)
+    private void MoveIcon(Vector3 targetPos)
     {
         // Each call starts a new tween toward the target, even if an earlier one is still running.
-        cirle.rectTransform.DOLocalMove(tragetPos, time);
+        cirle.rectTransform.DOLocalMove(targetPos, time);
     }
 
-    private void MoveImage(float with)
+    private void MoveImage(float posx)
     {
-        panelParent.rectTransform.DOLocalMoveX(with, time);
+        panelParent.rectTransform.DOLocalMoveX(posx, time);
     }
     /// <summary>
     /// Slides firstImg off by posx, then swaps firstImg and secondImg, so the next call animates
@@ -159,9 +159,9 @@ public class Panel_Help : MonoBehaviour
          {
              secondImg.rectTransform.SetAsLastSibling();
              firstImg.rectTransform.anchoredPosition = Vector3.zero;
-             Image all = firstImg;
+             Image oldFirst = firstImg;
              firstImg = secondImg;
-             secondImg = all;
+             secondImg = oldFirst;
          });
     }
 

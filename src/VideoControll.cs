@@ -735,8 +735,8 @@ public class VideoControll : MonoBehaviour
                 // Rounds to the nearest whole second, so 2.6 shows sprite 2 and 1.4 shows sprite
                 // 0. cdsprite needs at least three entries, index 0 being the "1" image. Stopping
                 // at 1.1 keeps the rounded value at 1 or more.
-                int a = int.Parse(txttime.ToString("0"));
-                cdimage.sprite = cdsprite[a-1];
+                int seconds = int.Parse(txttime.ToString("0"));
+                cdimage.sprite = cdsprite[seconds-1];
             }
             else
             {

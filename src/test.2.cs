@@ -29,8 +29,8 @@ public class test : MonoBehaviour {
         while (!www.isDone) { }
         ac = www.audioClip;
 
-        Vector3 a = Camera.main.transform.position;
-        AudioSource.PlayClipAtPoint(ac,a);
+        Vector3 campos = Camera.main.transform.position;
+        AudioSource.PlayClipAtPoint(ac,campos);
 
         StartCoroutine(ReadXml());
     }
@@ -47,9 +47,9 @@ public class test : MonoBehaviour {
         string path = "file:///" + Application.streamingAssetsPath + "/" + "lang" + "/" + "ui.xml";
         WWW www = new WWW(path);
         yield return www;
-        string cc = www.text;
-        print(cc);
-        SP.LoadXml(cc);
+        string xmltext = www.text;
+        print(xmltext);
+        SP.LoadXml(xmltext);
         SecurityElement SE = SP.ToXml();
         // Only "audio" and "uitext" children of the root are read; any other tag is skipped.
         foreach(SecurityElement se in SE.Children)

@@ -20,19 +20,19 @@ public class testxml : MonoBehaviour {
 
     void Read()
     {
-        SecurityParser se = new SecurityParser();
+        SecurityParser sp = new SecurityParser();
         
-        Debug.Log(se);
-        string strSecurityElement = "DynLoad";
+        Debug.Log(sp);
+        string dyn = "DynLoad";
         // Loads a TextAsset named "DynLoad" from a Resources folder, and ToString gives its text.
         // A missing asset returns null, which throws here.
-        string a = Resources.Load(strSecurityElement).ToString();
-        Debug.Log(a);
-        se.LoadXml(a);
+        string filedyn = Resources.Load(dyn).ToString();
+        Debug.Log(filedyn);
+        sp.LoadXml(filedyn);
 
-        SecurityElement s = se.ToXml();
+        SecurityElement se = sp.ToXml();
 
-        foreach(SecurityElement _child in s.Children)
+        foreach(SecurityElement _child in se.Children)
         {
             print(_child.Tag);
             Dictionary<string, string> dic = new Dictionary<string, string>();
