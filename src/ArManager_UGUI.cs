@@ -111,9 +111,8 @@ public class ArManager_UGUI : MonoBehaviour
 		{
 		}
 
-        int audiolan = (int)GlobalVal.audiolang;
         //如果当前音频语言未定义 可能是触发加载游戏命令，而发来  -> 空选择 ， 读取一下音频语言 变成第一个语言选项  （加载这里判断）
-        if (audiolan == (int)Langue.none)
+        if (GlobalVal.audiolang == Langue.none)
         {
             for (int i = 0; i < GlobalVal.newlangueSelected.Length; i++)
             {
